@@ -58,13 +58,18 @@ namespace AECResultAutoAnalysis {
                 }
 
             }
+            if (intTotalSamples != 0) {
+                intNCountList.Add(intTotalSamples);
+            }
             AllGreaterThanMinidBTime = 0;
             SamplesTime = 0;
             for (intIndex = 0; intIndex <= (intNCountList.Count - 1); intIndex += 1) {
                 AllGreaterThanMinidBTime = (int)global::System.Math.Round(AllGreaterThanMinidBTime + (double)intNCountList[intIndex] / SampleRate * 1000 * 1.0);
                 SamplesTime += intNCountList[intIndex];
             }
-            AVGdB = (short)global::System.Math.Round((double)intTempAVGdB / SamplesTime * 1.0);
+            if (SamplesTime != 0) {
+                AVGdB = (short)global::System.Math.Round((double)intTempAVGdB / SamplesTime * 1.0);
+            }
             return AllGreaterThanMinidBTime;
         }
 
@@ -128,6 +133,10 @@ namespace AECResultAutoAnalysis {
                         intTotalSamples = 0;
                     }
                 }
+            }
+            //A silent file (-1000dB) has no run above MinidB
+            if ((intTotalSamples != 0) && (PeakdB != -1000)) {
+                intNCountList.Add(intTotalSamples);
             }
             AllGreaterThanMinidBTime = 0;
             for (int intIndex = 0; intIndex <= (intNCountList.Count - 1); intIndex += 1) {

@@ -53,6 +53,12 @@ namespace AECResultAutoAnalysis.Tests {
         }
 
         [Fact]
+        public void ReferenceCountsTheRunThatEndsTheFile() {
+            Module1.Main(new[] { Pcm(100, 0, 300, -16383), "8000", "-60" });
+            Assert.Equal("\r\n大于-60dB的总时间：300ms\r\n峰值dB：-6\r\n大于-60的平均dB：-6" + Environment.NewLine, output.ToString());
+        }
+
+        [Fact]
         public void SingleTalkAppendsPassOrFailBelowOneHeader() {
             Module1.Main(new[] { Pcm(1000, 0), "8000", "-60", "0", "-6", "s" });
             Module1.Main(new[] { Pcm(100, 0, 300, 4000, 100, 0), "8000", "-60", "0", "-6", "s" });
@@ -72,6 +78,12 @@ namespace AECResultAutoAnalysis.Tests {
         public void DoubleTalkJudgesTimeAgainstRefTime(int refTime, string verdict) {
             Module1.Main(new[] { Pcm(100, 0, 300, 4000, 100, 0), "8000", "-60", refTime.ToString(), "-18", "d" });
             Assert.StartsWith("t.pcm,-18,300," + verdict + ",", Log()[1]);
+        }
+
+        [Fact]
+        public void DoubleTalkCountsTheRunThatEndsTheFile() {
+            Module1.Main(new[] { Pcm(100, 0, 300, 4000), "8000", "-60", "300", "-18", "d" });
+            Assert.StartsWith("t.pcm,-18,300,待人工检查,", Log()[1]);
         }
 
         [Fact]
