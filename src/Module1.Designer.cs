@@ -210,7 +210,7 @@ namespace AECResultAutoAnalysis {
                             AECResultStr = "待人工检查";
                         }
                     }
-                    string Tempsw = global::Microsoft.VisualBasic.Strings.Format(global::Microsoft.VisualBasic.DateAndTime.Now, "yyyy-MM-dd-hh-mm-ss");
+                    string Tempsw = global::Microsoft.VisualBasic.Strings.Format(global::Microsoft.VisualBasic.DateAndTime.Now, "yyyy-MM-dd-HH-mm-ss");
                     if (global::System.IO.File.Exists(System.Environment.CurrentDirectory + "\\AECResultAutoAnalysisLog" + ".csv")) {
                         string strPath = System.Environment.CurrentDirectory + "\\AECResultAutoAnalysisLog" + ".csv";
                         global::System.IO.StreamWriter sw1 = new global::System.IO.StreamWriter(strPath, true, global::System.Text.Encoding.GetEncoding(936));
