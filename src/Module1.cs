@@ -1,5 +1,3 @@
-using System.Linq;
-
 namespace AECResultAutoAnalysis {
 
     [global::Microsoft.VisualBasic.CompilerServices.StandardModuleAttribute()]
@@ -16,10 +14,8 @@ namespace AECResultAutoAnalysis {
             System.Collections.Generic.List<int> intNList;
             int intTempAVGdB;
             System.Collections.Generic.List<int> intNCountList;
-            byte[] a;
             byte[] bytesArray;
-            a = global::System.IO.File.ReadAllBytes(PCMPath);
-            bytesArray = a.ToArray();
+            bytesArray = global::System.IO.File.ReadAllBytes(PCMPath);
             intNList = new System.Collections.Generic.List<int>();
 
             intFileLength = bytesArray.Length - 1;
@@ -79,10 +75,8 @@ namespace AECResultAutoAnalysis {
             int intTotalSamples;
             long intTempDatadB;
             System.Collections.Generic.List<int> intNCountList;
-            byte[] a;
             byte[] bytesArray;
-            a = global::System.IO.File.ReadAllBytes(PCMPath);
-            bytesArray = a.ToArray();
+            bytesArray = global::System.IO.File.ReadAllBytes(PCMPath);
             intNList = new System.Collections.Generic.List<int>();
             int intFileLength = bytesArray.Length - 1;
             int intTempData;
