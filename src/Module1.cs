@@ -60,11 +60,11 @@ namespace AECResultAutoAnalysis {
             AllGreaterThanMinidBTime = 0;
             SamplesTime = 0;
             for (intIndex = 0; intIndex <= (intNCountList.Count - 1); intIndex += 1) {
-                AllGreaterThanMinidBTime = (int)global::System.Math.Round(AllGreaterThanMinidBTime + (double)intNCountList[intIndex] / SampleRate * 1000 * 1.0);
+                AllGreaterThanMinidBTime = (int)global::System.Math.Round(AllGreaterThanMinidBTime + (double)intNCountList[intIndex] / SampleRate * 1000);
                 SamplesTime += intNCountList[intIndex];
             }
             if (SamplesTime != 0) {
-                AVGdB = (short)global::System.Math.Round((double)intTempAVGdB / SamplesTime * 1.0);
+                AVGdB = (short)global::System.Math.Round((double)intTempAVGdB / SamplesTime);
             }
             return AllGreaterThanMinidBTime;
         }
@@ -134,7 +134,7 @@ namespace AECResultAutoAnalysis {
             }
             AllGreaterThanMinidBTime = 0;
             for (int intIndex = 0; intIndex <= (intNCountList.Count - 1); intIndex += 1) {
-                AllGreaterThanMinidBTime = (int)global::System.Math.Round(AllGreaterThanMinidBTime + (double)intNCountList[intIndex] / SampleRate * 1000 * 1.0);
+                AllGreaterThanMinidBTime = (int)global::System.Math.Round(AllGreaterThanMinidBTime + (double)intNCountList[intIndex] / SampleRate * 1000);
             }
             return AllGreaterThanMinidBTime;
         }
