@@ -143,7 +143,6 @@ namespace AECResultAutoAnalysis {
         [global::System.STAThread()]
         public static void Main(string[] cmdArgs) {
             int ReferenceTime;
-            int i;
             string AECResultStr;
             string strAECMod;
             int TimeDVal;
@@ -158,20 +157,15 @@ namespace AECResultAutoAnalysis {
                 case 3:
                     //Default value
                     ReferenceTime = 0;
-                    AECResultStr = "";
-                    i = 0;
                     short shortAVGdB = 0;
                     string strPCMPath = cmdArgs[0];
                     int intSampleRate = global::Microsoft.VisualBasic.CompilerServices.Conversions.ToInteger(cmdArgs[1]);
                     short shortMinidB = global::Microsoft.VisualBasic.CompilerServices.Conversions.ToShort(cmdArgs[2]);
-                    short shortPeakdB = (short)i;
+                    short shortPeakdB = 0;
                     PCMGreaterThanMinidBTime(strPCMPath, intSampleRate,
                         shortMinidB, ref ReferenceTime,
                         ref shortPeakdB, ref shortAVGdB);
-                    i = shortPeakdB;
-                    TimeDVal = shortAVGdB;
-                    PeakdB = i;
-                    AECResultStr = "\r\n大于" + cmdArgs[2] + "dB的总时间：" + global::Microsoft.VisualBasic.CompilerServices.Conversions.ToString(ReferenceTime) + "ms\r\n峰值dB：" + global::Microsoft.VisualBasic.CompilerServices.Conversions.ToString(PeakdB) + "\r\n大于" + cmdArgs[2] + "的平均dB：" + global::Microsoft.VisualBasic.CompilerServices.Conversions.ToString(TimeDVal);
+                    AECResultStr = "\r\n大于" + cmdArgs[2] + "dB的总时间：" + global::Microsoft.VisualBasic.CompilerServices.Conversions.ToString(ReferenceTime) + "ms\r\n峰值dB：" + global::Microsoft.VisualBasic.CompilerServices.Conversions.ToString(shortPeakdB) + "\r\n大于" + cmdArgs[2] + "的平均dB：" + global::Microsoft.VisualBasic.CompilerServices.Conversions.ToString(shortAVGdB);
                     System.Console.WriteLine(AECResultStr);
                     break;
                 case 6:
