@@ -175,7 +175,6 @@ namespace AECResultAutoAnalysis {
                     strAECMod = cmdArgs[5];
                     short RefPeakdB = global::Microsoft.VisualBasic.CompilerServices.Conversions.ToShort(cmdArgs[4]);
                     short DbValue = global::Microsoft.VisualBasic.CompilerServices.Conversions.ToShort(cmdArgs[2]);
-                    AECResultStr = "";
                     string strDoubleTalkPCMPath = cmdArgs[0];
                     int intDoubleTalkSampleRate = global::Microsoft.VisualBasic.CompilerServices.Conversions.ToInteger(cmdArgs[1]);
                     short shortDoubleTalkPeakdB = (short)PeakdB;
